@@ -44,13 +44,14 @@ namespace EditVoicepack
 		}
 
         /// <summary>
-        /// Copies only the id, through its text form. The copy's Group stays null.
+        /// Copies the id, through its text form, and the group.
         /// </summary>
         public GroupReference Clone()
         {
             GroupReference clone = new GroupReference();
 
             clone.GuidIdText = this.GuidIdText;
+            clone.Group = this.Group;
 
             return clone;
         }

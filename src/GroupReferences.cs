@@ -41,8 +41,8 @@ namespace EditVoicepack
 
         /// <summary>
         /// Removes only the first reference with this id. It also drops that id's Modification from
-        /// the referenced group, so the matching reference must have its Group set. Clones and
-        /// deserialized references have none.
+        /// the referenced group, so the matching reference must have its Group set. Deserialized
+        /// references have none.
         /// </summary>
         public void Remove(GuidId guidId)
         {

@@ -17,6 +17,13 @@ namespace EditVoicepack
         }
 
         /// <summary>
+        /// Reads back the text that ToString writes.
+        /// </summary>
+        public GuidId(string text): this(new Guid(text.Substring(2)))
+        {
+        }
+
+        /// <summary>
         /// The text is "ID" plus the lower-case guid. GroupReference and GroupFlatSerializable cut
         /// off the first two characters to read it back.
         /// </summary>

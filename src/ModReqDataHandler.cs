@@ -241,6 +241,26 @@ namespace EditVoicepack
 			}
 		}
 	}
+
+	/// <summary>
+	/// The review state of a request.
+	/// </summary>
+	public enum States
+	{
+		Pending,
+		Approved,
+		Rejected
+	}
+
+	/// <summary>
+	/// A request for adding or changing a modification.
+	/// </summary>
+	public enum Types
+	{
+		Add,
+		Change
+	}
+
 	#region Request class
 	
 	/// <summary>

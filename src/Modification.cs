@@ -5,6 +5,20 @@ using System.Collections;
 
 namespace EditVoicepack
 {
+	/// <summary>
+	/// The include state a user gives a modification or a group; Default defers to the groups.
+	/// </summary>
+	public enum IncludedStates
+	{
+		Default,
+		Included,
+		Excluded
+	}
+
+	public delegate void IncludeStateChangedDelegate(object sender);
+	public delegate void ValidationStateChangedDelegate(object sender);
+	public delegate void ModificationCollectionChangedDelegate(object sender);
+
 	#region Modification class
 
 	/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Web.Mail;
 using System.Threading;
 using System.Text;
+using System.Configuration;
 
 namespace EditVoicepack {
 
@@ -65,7 +66,9 @@ namespace EditVoicepack {
 			sb.Append("If you have not uploaded any data with EditVoicepack, another person has entered your email address into the system. If this is the case, please send a mail to reviewer@editvoicepack.example.");
 
 			message.Body = sb.ToString();
-			SmtpMail.SmtpServer="smtp.xs4all.nl";
+			// The SmtpServer key of the appSettings names the server, when it is set
+			string smtpServer = ConfigurationManager.AppSettings["SmtpServer"];
+			SmtpMail.SmtpServer = smtpServer != null ? smtpServer : "smtp.xs4all.nl";
 			SmtpMail.Send(message);
 		}
 

@@ -656,12 +656,14 @@ namespace EditVoicepack
 			int sequenceLength = 100;
 			// This is a ceiling division; for example 250 samples make 3 sequences.
 			int numberOfSequences = (rawData.Length + (sequenceLength - 1)) / sequenceLength;
+			// The percentage of sequences to drop
+			int dropShare = 100 - percentageLength;
 
 			// Manage sequences
 			for(int currentSequence = 0; currentSequence < numberOfSequences; ++currentSequence)
 			{
 				// What state of processing are we in?
-				int theState = currentSequence % 4;
+				int theState = (currentSequence * dropShare) % 100;
 				// Find the first sample in the current sequence
 				int firstSample = currentSequence * sequenceLength;
 				// Find the last sample in the current sequence
@@ -673,12 +675,13 @@ namespace EditVoicepack
 				// Decide what to do with the sequence: 0 copies it, -1 drops it and
 				// 1 blends it with the dropped sequence before it
 				int transition = 0;
-				// Out of every 4 sequences, one is dropped and the next is crossfaded against it.
+				// dropShare percent of the sequences are dropped, each one followed by a sequence
+				// crossfaded against it: 75 percent length drops one in four, 50 every other one.
 				// The last two sequences are never dropped, so the crossfade always has a full
 				// following sequence to read.
-				if(theState == 0 && currentSequence < numberOfSequences - 2)
+				if(theState < dropShare && currentSequence < numberOfSequences - 2)
 					transition = -1;
-				if(theState == 1 && currentSequence < numberOfSequences - 1)
+				if(theState >= dropShare && theState < 2 * dropShare && currentSequence < numberOfSequences - 1)
 					transition = 1;
 
                 // Update wave marker indexing (NOTE: If we are in middle of a raw sequence
@@ -694,9 +697,9 @@ namespace EditVoicepack
                             // Calculate the new position of the marker relative to the new audio
                             // stream.
                             int tempNewPos = safeData.Count;
-                            // theState is never -1, so a marker's offset within its sequence is
-                            // always added, even when the sequence is dropped.
-                            if (theState != -1)
+                            // A marker in a dropped sequence goes to the start of the audio
+                            // that follows.
+                            if (transition != -1)
                                 tempNewPos += (int)(marker.Position - firstSample);
                             // Markers are kept strictly increasing, so two markers never land on
                             // the same sample.
@@ -815,15 +818,10 @@ namespace EditVoicepack
 						bool exitFor = false;
 						short b1 = rawData[i][bPos];
 						short b2 = 0;
-						// For the last clip, b2 stays 0, so only b1 has to be quiet or positive to
-						// end the search.
-						if(i < rawData.Length - 1)
+						if((bPos + 1) < (ulong)rawData[i].Length - 1)
 						{
-							if((bPos + 1) < (ulong)rawData[i].Length - 1)
-							{
-								// b2 is also present
-								b2 = rawData[i][bPos + 1];
-							}
+							// b2 is also present
+							b2 = rawData[i][bPos + 1];
 						}
 						// Is the amplitude between -100 and 100 for 2 samples in a row?
 						if(b1 < threshold && b1 > -threshold && b2 < threshold && b2 > -threshold)
@@ -1062,8 +1060,7 @@ namespace EditVoicepack
 					// the length of the wave file should be evenly dividable with the size of the blocks...
 					short sample3 = (cpos < data.Length) ? data[cpos++] : (short)0;
 
-					// Unlike the decoder, the prediction uses the unclamped input samples, so
-					// encoder and decoder drift apart when nibbles get clamped.
+					// Like the decoder, the prediction uses the rebuilt samples.
 					int prediction = (sample2 * 392 + sample1 * -232) / 256;
 
 					// nibble = (newSample - prediction) / delta
@@ -1087,6 +1084,11 @@ namespace EditVoicepack
 						bw.Write((byte)((nibbleHolder << 4) | (nibbleValue & 0x0F)));
 					}
 
+					// Rebuild the sample as the decoder will, clamped to the 16 bit range
+					int rebuilt = prediction + nibbleValue * headerWord;
+					if (rebuilt > short.MaxValue) rebuilt = short.MaxValue;
+					if (rebuilt < short.MinValue) rebuilt = short.MinValue;
+
 					// dw = dw * adaptationTable[nibbleValue & 0x0F] / 256
 					headerWord = (short)(headerWord * adaptationTable[(uint)(nibbleValue & 0x0F)] / 256);
 					if (headerWord < 16)
@@ -1094,7 +1096,7 @@ namespace EditVoicepack
 
 					// Swap samples
 					sample1 = sample2;
-					sample2 = sample3;
+					sample2 = (short)rebuilt;
 				} //Samples for loop
 			} // Block for loop
 
@@ -1171,4 +1173,13 @@ namespace EditVoicepack
             return outData;
 		}
     }
+
+	/// <summary>
+	/// One predictor coefficient pair of the fmt chunk.
+	/// </summary>
+	internal class AdpcmCoef
+	{
+		public short coef1;
+		public short coef2;
+	}
 }

@@ -268,4 +268,29 @@ namespace EditVoicepack
 			InnerList.Sort();
 		}
 	} // class WaveMarkerCollection
+
+	/// <summary>
+	/// The marker that a WaveMarkerCollection event is about, and its index in the collection.
+	/// </summary>
+	public class CollectionAlteredEventArgs : EventArgs
+	{
+		private WaveMarker waveMarker;
+		private int index;
+
+		public CollectionAlteredEventArgs(WaveMarker waveMarker, int index)
+		{
+			this.waveMarker = waveMarker;
+			this.index = index;
+		}
+
+		public WaveMarker WaveMarker
+		{
+			get { return waveMarker; }
+		}
+
+		public int Index
+		{
+			get { return index; }
+		}
+	} // class CollectionAlteredEventArgs
 } // namespace EditVoicepack
