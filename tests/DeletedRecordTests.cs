@@ -46,7 +46,7 @@ namespace EditVoicepack.Tests
 			Assert.Equal(older, deleted.ReusableId);
 			Guid fresh = deleted.ReusableId;
 			Assert.NotEqual(older, fresh);
-			Assert.Equal(0, deleted.Count);
+			Assert.Empty(deleted);
 
 			DiviatingCallsignCollection callsigns = new DiviatingCallsignCollection();
 			DiviatingCallsign brit = new DiviatingCallsign("Brit Air", "Speedbird");

@@ -73,7 +73,7 @@ namespace EditVoicepack.Tests
 			Assert.Equal(900u, s.EndSample);
 			Assert.Equal(2, s.Variation);
 			Assert.Equal(new WaveMarker(120, "mark"), back.Voices["Voice4"].WaveMarkers[0]);
-			Assert.Equal(0, back.Voices["Voice3"].WaveMarkers.Count);
+			Assert.Empty(back.Voices["Voice3"].WaveMarkers);
 			Assert.Equal(group.GuidId, back.GroupReferences[0].GuidId);
 			Assert.Equal(new string[] { "PhraseCase" }, back.IgnoredValidations);
 		}

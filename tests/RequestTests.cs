@@ -56,7 +56,7 @@ namespace EditVoicepack.Tests
 			Assert.Equal("Airport (ICAO)", view[1]["Type"]);
 			Assert.Equal("EGLL", view[1]["Identifier"]);
 			Assert.Equal("Other", view[1]["By"]);
-			Assert.Equal(0, handler.GetDataView(States.Approved).Count);
+			Assert.Empty(handler.GetDataView(States.Approved));
 			Assert.Equal(2, handler.GetPending().Requests.Count);
 			Assert.Throws<ArgumentException>(delegate { NewRequest(handler, "delete", "AIRLINE BAZ", ""); });
 		}
