@@ -249,9 +249,9 @@ namespace EditVoicepack
 					return true;
 				if (IncludedState == IncludedStates.Excluded)
 					return false;
-				// Any state other than Default and Excluded follows the parent, so such a group
-				// needs a non-null Parent.
-				return Parent.IsIncluded;
+				// Any state other than Default and Excluded follows the parent; without a Parent
+				// (top level, or not yet linked while being read) the group counts as included.
+				return Parent == null || Parent.IsIncluded;
 			}
 		}
 
@@ -322,6 +322,7 @@ namespace EditVoicepack
 			ms.Seek(0, SeekOrigin.Begin);
 			Group c = (Group)xs.Deserialize(ms);
 			c.ResetDeserializedTimestamp();
+			c.Items.ResetDeserializedTimestamps();
 			c.Parent = Parent;
 			return c;
 		}

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml.Serialization;
 using Xunit;
 
 namespace EditVoicepack.Tests
@@ -58,6 +60,35 @@ namespace EditVoicepack.Tests
 		}
 
 		[Fact]
+		public void IncludedGroupsReadBackAndFlatten()
+		{
+			GroupsRoot root = new GroupsRoot();
+			Group regions = NewGroup("Regions", null);
+			regions.ChildNodesExclusive = true;
+			Group north = NewGroup("North", null);
+			root.Items.Add(regions);
+			regions.Items.Add(north);
+			regions.Items.Add(NewGroup("South", null));
+			regions.IncludedState = IncludedStates.Included;
+			north.IncludedState = IncludedStates.Included;
+			Assert.True(north.IsIncluded);
+
+			XmlSerializer xs = new XmlSerializer(typeof(GroupsRoot));
+			StringWriter text = new StringWriter();
+			xs.Serialize(text, root);
+			GroupsRoot read = (GroupsRoot)xs.Deserialize(new StringReader(text.ToString()));
+
+			Assert.Equal(IncludedStates.Included, read[0].IncludedState);
+			Assert.Equal(IncludedStates.Included, read[0][0].IncludedState);
+			Assert.Equal(IncludedStates.Excluded, read[0][1].IncludedState);
+			Assert.True(read[0][0].IsIncluded);
+
+			GroupFlatSerializable flat = new GroupFlatSerializable(north);
+			Assert.Equal(north.GuidId, flat.Group.GuidId);
+			Assert.Equal(regions.GuidId, flat.ParentId);
+		}
+
+		[Fact]
 		public void PathToGroupAndMatchingCustomGroup()
 		{
 			GroupsRoot root = new GroupsRoot();
@@ -89,7 +120,11 @@ namespace EditVoicepack.Tests
 			Group g = NewGroup("Airlines", "AIRLINE");
 			g.Comment = "All airlines";
 			parent.Items.Add(g);
-			g.Items.Add(NewGroup("Europe", null));
+			Group europe = NewGroup("Europe", null);
+			g.Items.Add(europe);
+			europe.Items.Add(NewGroup("France", null));
+			europe.IncludedState = IncludedStates.Included;
+			europe.Timestamp = new DateTime(2021, 7, 8, 9, 10, 11, DateTimeKind.Utc);
 			g.IncludedState = IncludedStates.Excluded;
 			g.Modifications.Add(new Modification());
 
@@ -106,6 +141,9 @@ namespace EditVoicepack.Tests
 			Assert.Equal(1, parent.Count);
 			Assert.Equal("Europe", clone[0].Name);
 			Assert.Same(clone, clone[0].Parent);
+			Assert.Equal(IncludedStates.Included, clone[0].IncludedState);
+			Assert.Equal(europe.Timestamp, clone[0].Timestamp);
+			Assert.Equal("France", clone[0][0].Name);
 			Assert.Equal(0, clone.Modifications.Count);
 		}
 	}
