@@ -51,8 +51,14 @@ namespace EditVoicepack
 						// constructor already created, through its Add methods.
 						XmlSerializer xS=new XmlSerializer(typeof(ModReqDataHandler));
 						Stream stream = fileInfo.OpenRead();
-						modReqDataHandler = (ModReqDataHandler)xS.Deserialize(stream);
-						stream.Close();
+						try
+						{
+							modReqDataHandler = (ModReqDataHandler)xS.Deserialize(stream);
+						}
+						finally
+						{
+							stream.Close();
+						}
 					}
 					else
 						modReqDataHandler = new ModReqDataHandler();

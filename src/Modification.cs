@@ -524,8 +524,8 @@ namespace EditVoicepack
 		#region UpdateValidateStatus()
 		/// <summary>
 		/// Does nothing until both arrays exist. Ignored codes that no longer match any violation
-		/// are pruned. An error remains while any violation's code is not ignored, and an empty
-		/// violation list means no error.
+		/// are pruned. An error remains while any violation's code is not ignored or a violation
+		/// cannot be overridden, and an empty violation list means no error.
 		/// </summary>
 		private void UpdateValidateStatus()
 		{
@@ -553,7 +553,7 @@ namespace EditVoicepack
 			bool updVerr = false;
 			foreach (Validator v in validationViolations)
 			{
-				if (!newIgnoredValidations.Contains(v.Code))
+				if (!v.CanOverride || !newIgnoredValidations.Contains(v.Code))
 				{
 					updVerr = true;
 					break;

@@ -14,8 +14,8 @@ namespace EditVoicepack {
 	[XmlRoot("updaterequestfeedback", Namespace="http://flightsim-voices.example/FlightSimulator/EditVoicepack/UpdateRequestFeedback")]
 	public class ReviewUpdateRequestFeedbacks {
 		/// <summary>
-		/// The first successful or failed Deserialize stores its result here, so later calls ignore
-		/// their directory argument and return this same instance.
+		/// The first Deserialize that reads the file, or finds none, stores its result here, so later
+		/// calls ignore their directory argument and return this same instance.
 		/// </summary>
 		static private ReviewUpdateRequestFeedbacks singleton;
 		[XmlElement(Type=typeof(ReviewUpdateRequestFeedback))]
@@ -47,17 +47,21 @@ namespace EditVoicepack {
 			// The file is read only once per process. Changes made to it on disk after that are
 			// not seen.
 			if (ReviewUpdateRequestFeedbacks.singleton == null) {
+				TextReader reader = null;
 				try {
 					XmlSerializer serializer = new XmlSerializer(typeof(ReviewUpdateRequestFeedbacks));
-					TextReader reader = new StreamReader(directory + @"\" + ReviewUpdateRequestFeedbacks.Filename);
-					// A missing file, an unreadable file or a schema mismatch all end in the catch
-					// below, and the catch gives back an empty list.
+					reader = new StreamReader(directory + @"\" + ReviewUpdateRequestFeedbacks.Filename);
+					// An unreadable file or a schema mismatch throws to the caller, so that a later
+					// save does not overwrite the stored reviews.
 					ReviewUpdateRequestFeedbacks.singleton = (ReviewUpdateRequestFeedbacks) serializer.Deserialize(reader);
-					reader.Close();
 				}
-				catch {
-					// If deserialization fails, we just continue with a new empty instance
+				catch (FileNotFoundException) {
+					// If there is no file yet, we just continue with a new empty instance
 					ReviewUpdateRequestFeedbacks.singleton = new ReviewUpdateRequestFeedbacks();
+				}
+				finally {
+					if (reader != null)
+						reader.Close();
 				}
 			}
 			return ReviewUpdateRequestFeedbacks.singleton;

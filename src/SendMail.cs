@@ -3,6 +3,7 @@ using System.Web.Mail;
 using System.Threading;
 using System.Text;
 using System.Configuration;
+using System.Diagnostics;
 
 namespace EditVoicepack {
 
@@ -18,8 +19,8 @@ namespace EditVoicepack {
 		/// <param name="r">The request to send mail about.</param>
 		private SendMail(Request r) {
 			this.r = r;
-			// The mail is sent on a separate thread so the caller does not wait on SMTP. An
-			// exception thrown on this thread is not seen by the caller.
+			// The mail is sent on a separate thread so the caller does not wait on SMTP. A failure
+			// on this thread is written to the trace, not seen by the caller.
 			Thread t = new Thread(new ThreadStart(DoSend));
 			t.Name = "SendMail";
 			t.Priority = ThreadPriority.BelowNormal;
@@ -69,7 +70,12 @@ namespace EditVoicepack {
 			// The SmtpServer key of the appSettings names the server, when it is set
 			string smtpServer = ConfigurationManager.AppSettings["SmtpServer"];
 			SmtpMail.SmtpServer = smtpServer != null ? smtpServer : "smtp.xs4all.nl";
-			SmtpMail.Send(message);
+			try {
+				SmtpMail.Send(message);
+			}
+			catch (Exception e) {
+				Trace.WriteLine(String.Format("The mail to '{0}' could not be sent: {1}", r.Email, e.Message), "SendMail");
+			}
 		}
 
 		/// <summary>

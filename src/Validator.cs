@@ -822,10 +822,11 @@ namespace EditVoicepack {
 				// Validate all markers
 				for (int j=0; j<v.WaveMarkers.Count && validator==null; j++) {
 					WaveMarker w = v.WaveMarkers[j];
-					// Markers are compared by position with the keywords in order. This relies on
-					// keywordList having at least j+1 entries at this point.
+					// Markers are compared by position with the keywords in order.
 					if (v.Phrase.IndexOf("<"+w.Name+">") < 0)
 						validator = new ValidatorMatchingWaveMarker(v.Name, "The phrase does not contain the keyword <"+w.Name+">", "Each wave file marker must have a matching keyword in the phrase.");
+					else if (j >= keywordList.Count)
+						validator = new ValidatorMatchingWaveMarker(v.Name, "The marker at position "+(j+1)+" is named '"+w.Name+"' while the phrase has no keyword at this position", "Each wave file marker must have a matching keyword in the phrase.");
 					else if (w.Name != (string) keywordList[j])
 						validator = new ValidatorMatchingWaveMarker(v.Name, "The marker at position "+(j+1)+" is named '"+w.Name+"' while the phrase contains the keyword '"+((string) keywordList[j])+"' at this position", "The keywords in the phrase must be listed in the same order as the markers in the wave file.");
 				}

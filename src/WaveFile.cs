@@ -29,8 +29,14 @@ namespace EditVoicepack
 		public WaveFile(string path)
 		{
 			Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
-			LoadFromStream(stream);
-			stream.Close();
+			try
+			{
+				LoadFromStream(stream);
+			}
+			finally
+			{
+				stream.Close();
+			}
 		}
 
 		public WaveFile(byte[] fileData)
@@ -479,7 +485,8 @@ namespace EditVoicepack
 		/// <returns>PCM wave data</returns>
 		public byte[] GetPCMWaveData()
 		{
-			// SampleLength - 1 wraps around when the sample length is zero.
+			// SampleLength - 1 wraps around when the sample length is zero, which gives a wave
+			// with no samples.
 			return GetPCMWaveData(0, SampleLength - 1);
 		}
 
@@ -595,8 +602,8 @@ namespace EditVoicepack
 			// length
 			bw.Write((endSample - startSample + 1) * 2);
 
-			// write out the converted data
-			for(uint i = startSample; i <= endSample; ++i)
+			// write out the converted data; endSample + 1 wraps to 0 for an empty range
+			for(uint i = startSample; i < endSample + 1; ++i)
 			{
 				// Each sample goes out as 2 little-endian bytes, which matches a block alignment
 				// of 2.

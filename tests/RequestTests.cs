@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -65,6 +66,9 @@ namespace EditVoicepack.Tests
 		public void FeedbacksReadBack()
 		{
 			string directory = NewCurrentDirectory();
+			// A file that can't be read throws, so that a later save does not overwrite it
+			File.WriteAllText(directory + @"\" + ReviewUpdateRequestFeedbacks.Filename, "<updaterequestfeedback");
+			Assert.Throws<InvalidOperationException>(delegate { ReviewUpdateRequestFeedbacks.Deserialize(directory); });
 			ReviewUpdateRequestFeedbacks feedbacks = new ReviewUpdateRequestFeedbacks();
 			string id = GuidId.NewGuid().ToString();
 			feedbacks.Add(States.Approved, "AIRLINE FOO", id, "Fine");
@@ -127,6 +131,27 @@ namespace EditVoicepack.Tests
 				Assert.Equal("Well spoken", saved.Requests[0].StateChangeComment);
 				Thread.Sleep(500);
 				Assert.Equal(2, smtp.Mails.Count);
+
+				// A refused recipient is reported on the trace, and the review is still saved
+				smtp.RecipientReply = "550 no such user";
+				StringWriter trace = new StringWriter();
+				TextWriterTraceListener listener = new TextWriterTraceListener(trace);
+				Trace.Listeners.Add(listener);
+				try
+				{
+					string refused = NewRequest(handler, "add", "AIRLINE QUUX", "nobody@example.com");
+					feedbacks = new ReviewUpdateRequestFeedbacks();
+					feedbacks.Add(States.Approved, "AIRLINE QUUX", refused, "");
+					handler.UpdateStates(feedbacks);
+					for (int i = 0; i < 50 && trace.ToString() == ""; i++)
+						Thread.Sleep(100);
+				}
+				finally
+				{
+					Trace.Listeners.Remove(listener);
+				}
+				Assert.Contains("nobody@example.com", trace.ToString());
+				Assert.Equal(States.Approved, ReadDataFile().Requests[3].State);
 			}
 			finally
 			{
@@ -147,6 +172,7 @@ namespace EditVoicepack.Tests
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 25);
 			public ArrayList Mails = ArrayList.Synchronized(new ArrayList());
+			public string RecipientReply = "250 OK";
 
 			public SmtpListener()
 			{
@@ -183,7 +209,7 @@ namespace EditVoicepack.Tests
 									writer.Write("221 bye\r\n");
 									break;
 								}
-								writer.Write("250 OK\r\n");
+								writer.Write(line.ToUpper().StartsWith("RCPT") ? RecipientReply + "\r\n" : "250 OK\r\n");
 							}
 							Mails.Add(mail);
 						}

@@ -99,6 +99,26 @@ namespace EditVoicepack.Tests
 			}
 			first.IgnoredValidations = new string[] { "Duplicate", "AdminNotReadyUpload" };
 			Assert.Equal(new string[] { "AdminNotReadyUpload" }, Codes(first.ActiveValidationViolations));
+			Assert.True(first.ValidationError);
+			Assert.True(lds.Modifications.ValidationError);
+		}
+
+		[Fact]
+		public void SpecialPhraseKeywordsMustMatchTheMarkers()
+		{
+			LocalDataStorage lds = new LocalDataStorage();
+			Modification m = Add(lds, "SPECIAL GREETING", "Good <time>");
+			foreach (Voice v in m.Voices)
+				v.WaveMarkers.Add(new WaveMarker(5, "time"));
+			Modification twice = Add(lds, "SPECIAL FAREWELL", "Good <time>");
+			twice.Voices["Voice0"].WaveMarkers.Add(new WaveMarker(5, "time"));
+			twice.Voices["Voice0"].WaveMarkers.Add(new WaveMarker(9, "time"));
+
+			Validator.Validate(Gvp(), lds);
+
+			Assert.Empty(m.ValidationViolations);
+			Assert.Equal(new string[] { "WaveMarkerNotMatching" }, Codes(twice.ValidationViolations));
+			Assert.Equal("Voice0: The marker at position 2 is named 'time' while the phrase has no keyword at this position", twice.ValidationViolations[0].Text);
 		}
 	}
 }
