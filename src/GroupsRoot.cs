@@ -39,7 +39,7 @@ namespace EditVoicepack
         {
             get
             {
-                return (Group)this.Items[index];
+                return this.Items[index];
             }
         }
 

@@ -82,7 +82,7 @@ namespace EditVoicepack
 			}
 			set
 			{
-				guidId = (GuidId)value;
+				guidId = value;
 			}
 		}
 
@@ -112,13 +112,13 @@ namespace EditVoicepack
 		{
 			get
 			{
-				return (IncludedStates)includedState;
+				return includedState;
 			}
 			set
 			{
-				if (includedState != (IncludedStates)value)
+				if (includedState != value)
 				{
-					includedState = (IncludedStates)value;
+					includedState = value;
 					ReportIncludeStateChange();
 				}
 			}
@@ -169,7 +169,7 @@ namespace EditVoicepack
 			}
 			set
 			{
-				timestamp = (DateTime)value;
+				timestamp = value;
 			}
 		}
 
@@ -268,7 +268,7 @@ namespace EditVoicepack
 			}
 			set
 			{
-				useVariation = (bool)value;
+				useVariation = value;
 			}
 		}
 		#endregion
@@ -305,7 +305,7 @@ namespace EditVoicepack
 			}
 			set
 			{
-				author = (string)value;
+				author = value;
 			}
 		}
 		#endregion
@@ -341,7 +341,7 @@ namespace EditVoicepack
 			}
 			set
 			{
-				groupReferences = (GroupReferences)value;
+				groupReferences = value;
 			}
 		}
 		#endregion
@@ -359,7 +359,7 @@ namespace EditVoicepack
 			}
 			set
 			{
-				voices = (Voices)value;
+				voices = value;
 			}
 		}
 		#endregion
@@ -411,7 +411,7 @@ namespace EditVoicepack
 			}
 			set
 			{
-				ignoredValidations = (string[])value;
+				ignoredValidations = value;
 				UpdateValidateStatus();
 			}
 		}

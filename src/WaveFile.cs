@@ -164,7 +164,7 @@ namespace EditVoicepack
             br.ReadUInt16(); // extraSize
             // Every block decodes this many samples, and the decoder trusts the value without
             // checking it against blockAlign.
-            this.samplesPerBlock = (int)br.ReadUInt16(); // wSamplesPerBlock
+            this.samplesPerBlock = br.ReadUInt16(); // wSamplesPerBlock
 			ushort numCoefs = br.ReadUInt16(); // wNumCoef
 			coefList = new AdpcmCoef[numCoefs];
 
@@ -1097,7 +1097,7 @@ namespace EditVoicepack
 					if (rebuilt < short.MinValue) rebuilt = short.MinValue;
 
 					// dw = dw * adaptationTable[nibbleValue & 0x0F] / 256
-					headerWord = (short)(headerWord * adaptationTable[(uint)(nibbleValue & 0x0F)] / 256);
+					headerWord = (short)(headerWord * adaptationTable[nibbleValue & 0x0F] / 256);
 					if (headerWord < 16)
 						headerWord = 16;
 
