@@ -207,16 +207,16 @@ namespace EditVoicepack
 		public ModReqDataHandler GetPending()
 		{
 			// The returned handler shares the same Request objects, holding only the pending ones.
-			ModReqDataHandler modReqDataHandler = new ModReqDataHandler();
+			ModReqDataHandler pending = new ModReqDataHandler();
 			lock(typeof(ModReqDataHandler))
 			{
 				foreach (Request r in Requests)
 				{
 					if (r.State == States.Pending)
-						modReqDataHandler.Requests.Add(r);
+						pending.Requests.Add(r);
 				}
 			}
-			return modReqDataHandler;
+			return pending;
 		}
 
 		public void UpdateStates(ReviewUpdateRequestFeedbacks feedbacks)

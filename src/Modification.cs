@@ -146,16 +146,16 @@ namespace EditVoicepack
 			// Packs two flags into one number: bit 0 is "is included" and bit 1 is "state is
 			// Default". For example, Default and included through a group gives 3, while
 			// explicitly Excluded gives 0.
-			int newTmodState = 0;
+			int newIncludeState = 0;
 			if (IsIncluded)
-				newTmodState += 1;
+				newIncludeState += 1;
 			if (IncludedState == IncludedStates.Default)
-				newTmodState += 2;
+				newIncludeState += 2;
 			// Fires only when either flag changes. The reported value is stored even when no
 			// handler is attached, so a handler added later does not hear about earlier changes.
-			if (newTmodState != includeStateReported && includeStateChanged != null)
+			if (newIncludeState != includeStateReported && includeStateChanged != null)
 				includeStateChanged(this);
-			includeStateReported = newTmodState;
+			includeStateReported = newIncludeState;
 		}
 		#endregion
 
@@ -550,20 +550,20 @@ namespace EditVoicepack
 			}
 			ignoredValidations = (string[])newIgnoredValidations.ToArray(typeof(string));
 
-			bool updVerr = false;
+			bool newValidationError = false;
 			foreach (Validator v in validationViolations)
 			{
 				if (!v.CanOverride || !newIgnoredValidations.Contains(v.Code))
 				{
-					updVerr = true;
+					newValidationError = true;
 					break;
 				}
 			}
 
 			// Raises the event only on a change of the error flag.
-			if (validationError != updVerr)
+			if (validationError != newValidationError)
 			{
-				validationError = updVerr;
+				validationError = newValidationError;
 				if (validationStateChanged != null)
 					validationStateChanged(this);
 			}
@@ -680,7 +680,7 @@ namespace EditVoicepack
 			}
 			// The last non-empty phrase in file order fills every voice left without a phrase. For
 			// example, if phrases A, empty, B appear in that order, the empty voice gets B.
-			string lasPhrase = "";
+			string lastPhrase = "";
 			foreach (XmlNode voiceNode in GetNamedChildNode(xmlNode, "voices").ChildNodes)
 			{
 				Voice voice = Voices[GetXmlAttribute(voiceNode, "name")];
@@ -688,7 +688,7 @@ namespace EditVoicepack
 				{
 					voice.Phrase = GetXmlAttribute(voiceNode, "phrase");
 					if (voice.Phrase != "" && voice.Phrase != null)
-						lasPhrase = voice.Phrase;
+						lastPhrase = voice.Phrase;
 					XmlNode segmentsNode = GetNamedChildNode(voiceNode, "sound_segments");
 					if (segmentsNode != null)
 					{
@@ -719,7 +719,7 @@ namespace EditVoicepack
 			}
 			foreach (Voice v in Voices)
 				if (v.Phrase == null || v.Phrase == "")
-					v.Phrase = lasPhrase;
+					v.Phrase = lastPhrase;
 			// AC_TYPE and AC_NAME identifiers are rewritten to AC_MODEL and ATC_NAME before the
 			// group lookup.
 			if (IdentifierType == "AC_TYPE")

@@ -430,9 +430,9 @@ namespace EditVoicepack
                 subChunkSize -=4;
 
                 // Read the naming data
-                byte[] data = br.ReadBytes(subChunkSize);
-                chunkSize -= data.Length;
-                string name = ASCIIEncoding.ASCII.GetString(data);
+                byte[] nameBytes = br.ReadBytes(subChunkSize);
+                chunkSize -= nameBytes.Length;
+                string name = ASCIIEncoding.ASCII.GetString(nameBytes);
                 // The name is stored zero-terminated, and the terminator is removed here.
                 string trimmedName = name.TrimEnd(new char[1] {'\0'});
 
@@ -803,7 +803,7 @@ namespace EditVoicepack
 			uint[] endPos = new uint[rawData.Length];
 
 			// The length of the combined array
-			uint byteSize = 0;
+			uint combinedLength = 0;
 
 			// Loop through all the raw wave arrays in the jagged array with voices (don't
 			// forget they won't necessarily be full - so we must check for that)
@@ -873,10 +873,10 @@ namespace EditVoicepack
 				}
 
 				// Add the size of the segment to the complete size of the segments
-				byteSize += ((endPos[i] - startPos[i]) + 1);
+				combinedLength += ((endPos[i] - startPos[i]) + 1);
 			}
 
-			short[] dataOut = new short[byteSize];
+			short[] dataOut = new short[combinedLength];
 
 			// Index for where we're originally going to copy the byte array from
 			int startIndex = 0;

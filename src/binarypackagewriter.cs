@@ -65,7 +65,7 @@ namespace EditVoicepack
 			Array.Copy(ms.GetBuffer(), 0, data, 0, length);
 			// Compression must come before scrambling; a reader undoes them in reverse order.
 			data = HuffmanCompress(data);
-			data = OptimizeData(data);
+			data = ScrambleData(data);
 		}
 
 		private void WriteUnicodeString(BinaryWriter bw, string text)
@@ -232,7 +232,7 @@ namespace EditVoicepack
 			bw.Close();
 		}
 
-		private static byte[] OptimizeData(byte[] data)
+		private static byte[] ScrambleData(byte[] data)
 		{
 			ulong c1 = 52845;
 			ulong c2 = 22719;
