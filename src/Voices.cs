@@ -37,7 +37,7 @@ namespace EditVoicepack
 			// silently.
 			int desiredIndex = -1;
 			if(m.Success == true)
-				desiredIndex = Convert.ToInt32(Regex.Match(voice.Name, @"(\D|^)(\d+)(\D|$)").Result("$2"));
+				desiredIndex = Convert.ToInt32(m.Result("$2"));
 
 			// A voice whose number is at or past the slot count is ignored, and a later voice with
 			// the same number overwrites an earlier one.

@@ -103,8 +103,7 @@ namespace EditVoicepack
 			// Check if we have other chunks left
             while (br.BaseStream.Position < br.BaseStream.Length)
             {
-                byte[] chunkType = br.ReadBytes(4);
-                string type = ASCIIEncoding.ASCII.GetString(chunkType);
+                br.ReadBytes(4); // chunk type
                 int length = br.ReadInt32();
 
 
@@ -256,13 +255,11 @@ namespace EditVoicepack
             // Read the sample data
             while (sampleCount < this.SampleLength)
             {
-                int b = br.ReadByte();
+                int coef = br.ReadByte();
                 // The block's predictor index must select one of the coefficient pairs read from
                 // the fmt chunk.
-                if (b >= coefList.Length)
+                if (coef >= coefList.Length)
                     throw new FileLoadException("Something went wrong reading the file");
-
-                int coef = b;
 
                 // 16 bit signed initial delta for ADPCM decoding algorithm
                 short delta = br.ReadInt16();
@@ -750,7 +747,7 @@ namespace EditVoicepack
 							short smp1 = rawData[l + firstSample];
 							short smp2 = rawData[(l + firstSample) - sequenceLength];
 							int int1 = smp1 * l;
-							int int2 = smp2 * (sequenceLength - l);;
+							int int2 = smp2 * (sequenceLength - l);
 							// A linear fade from the dropped sequence into this one; at l = 0 it
 							// is all dropped audio, and at l = 99 it is 99 percent of the current
 							// audio.

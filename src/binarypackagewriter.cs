@@ -158,7 +158,7 @@ namespace EditVoicepack
 				}
 			}
 
-			for (int i = 15; i > 0; i--)
+			for (int i = lastSavedStrings.Length - 1; i > 0; i--)
 				lastSavedStrings[i] = lastSavedStrings[i - 1];
 			// The cache holds the text with its keyword, before the keyword is stripped below.
 			lastSavedStrings[0] = text;
